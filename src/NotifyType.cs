@@ -1,0 +1,9 @@
+namespace ZenlaNia.Citavi.DbServer.Setup
+{
+  public enum NotifyType
+  {
+    None,
+    Information,
+    Error
+  }
+}

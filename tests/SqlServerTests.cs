@@ -4,6 +4,9 @@ namespace ZenlaNia.Citavi.DbServer.Setup.Tests
   using System.Collections.Generic;
   using System.Data.SqlClient;
   using System.IO;
+  using System.Net;
+  using System.Net.Sockets;
+  using SqlServerStub;
   using Xunit;
 
   [CollectionDefinition("WorkingDirectory", DisableParallelization = true)]
@@ -46,9 +49,48 @@ namespace ZenlaNia.Citavi.DbServer.Setup.Tests
       }
     }
 
+    private static string Login(int port, string user, string password)
+    {
+      return $"Data Source=127.0.0.1,{port};User ID={user};Password={password};Pooling=false;Connect Timeout=2";
+    }
+
+    private static Server StartServer()
+    {
+      var server = new Server(0, new[] { "setup:setup-pw", "sa:sa-pw" });
+      server.Start();
+      return server;
+    }
+
     #endregion
 
     #region Tests
+
+    [Fact]
+    public void IsRunningNeedsAListenerAndAGoodLogin()
+    {
+      int port = StartServer().Port;
+      var listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+      listener.Stop();
+
+      Assert.True(SqlServer.IsRunning(Login(port, "setup", "setup-pw")));
+      Assert.False(SqlServer.IsRunning(Login(port, "setup", "wrong")));
+      Assert.False(SqlServer.IsRunning(Login(closedPort, "setup", "setup-pw")));
+    }
+
+    [Fact]
+    public void SaIsDisabledThenRenamedOnce()
+    {
+      int port = StartServer().Port;
+      string setup = Login(port, "setup", "setup-pw");
+
+      Assert.True(SqlServer.IsRunning(Login(port, "sa", "sa-pw")));
+      Assert.True(SqlServer.DisableSALogin(setup));
+      Assert.False(SqlServer.IsRunning(Login(port, "sa", "sa-pw")));
+      Assert.True(SqlServer.RenameSALogin(setup));
+      Assert.False(SqlServer.RenameSALogin(setup));
+    }
 
     [Fact]
     public void CreateConnectionStringUsesWindowsLoginOnMaster()

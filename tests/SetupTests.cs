@@ -25,14 +25,15 @@ namespace ZenlaNia.Citavi.DbServer.Setup.Tests
     {
       var pages = new SetupPageCollection();
       var first = new FirstPage();
-      var second = new SecondPage();
+      var derived = new DerivedPage();
       pages.Add(first);
-      pages.Add(second);
+      pages.Add(derived);
+      pages.Add(new SecondPage());
 
       Assert.Same(pages, first.SetupPages);
-      Assert.Same(pages, second.SetupPages);
-      Assert.Equal(1, pages.IndexOf(typeof(SecondPage)));
-      Assert.Equal(-1, pages.IndexOf(typeof(DerivedPage)));
+      Assert.Same(pages, derived.SetupPages);
+      Assert.Equal(2, pages.IndexOf(typeof(SecondPage)));
+      Assert.Equal(-1, pages.IndexOf(typeof(PageViewModelBase)));
     }
 
     [Fact]

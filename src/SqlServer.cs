@@ -88,7 +88,7 @@ namespace ZenlaNia.Citavi.DbServer.Setup
     {
       var sqlConnectionStringBuilder = new SqlConnectionStringBuilder()
       {
-        DataSource          = $@"{System.Environment.MachineName}\{parameters.InstanceName}",
+        DataSource          = $@"{Environment.MachineName}\{parameters.InstanceName}",
         IntegratedSecurity  = true,
         InitialCatalog      = "master"
       };
@@ -119,15 +119,15 @@ namespace ZenlaNia.Citavi.DbServer.Setup
       if (Directory.Exists(sqlServerRootPath))
       {
         // Matches folders ending in ".<instance>", e.g. MSSQL.MYINSTANCE for instance MYINSTANCE.
-        string[] directories = Directory.EnumerateDirectories(sqlServerRootPath, $"*.{instanceName}").ToList().ToArray();
+        string[] directories = Directory.EnumerateDirectories(sqlServerRootPath, $"*.{instanceName}").ToArray();
         // The +1 skips the separator after the root, so only the folder name is tested for the
         // mssql prefix.
-        var mssqlDirectoriesPath = directories.FirstOrDefault(x => x.Substring(sqlServerRootPath.Length + 1).ToLower().StartsWith("mssql"));
-        if (mssqlDirectoriesPath == null)
+        var mssqlDirectoryPath = directories.FirstOrDefault(x => x.Substring(sqlServerRootPath.Length + 1).ToLower().StartsWith("mssql"));
+        if (mssqlDirectoryPath == null)
           return null;
-        progress.Report(mssqlDirectoriesPath);
+        progress.Report(mssqlDirectoryPath);
 
-        var sqlservrPath = Path.Combine(mssqlDirectoriesPath, "MSSQL", "Binn", "sqlservr.exe");
+        var sqlservrPath = Path.Combine(mssqlDirectoryPath, "MSSQL", "Binn", "sqlservr.exe");
         progress.Report(sqlservrPath);
         if (File.Exists(sqlservrPath))
           return sqlservrPath;

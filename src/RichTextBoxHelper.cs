@@ -13,7 +13,7 @@ namespace ZenlaNia.Citavi.DbServer.Setup
   /// </summary>
   public class RichTextBoxHelper : DependencyObject
   {
-    #region DependecyProperties
+    #region DependencyProperties
 
     public static readonly DependencyProperty DocumentRtfProperty =
       DependencyProperty.RegisterAttached("DocumentRtf", typeof(string), typeof(RichTextBoxHelper),
@@ -26,14 +26,14 @@ namespace ZenlaNia.Citavi.DbServer.Setup
                                         var richTextBox = (RichTextBox)obj;
 
                                         // Load the RTF text into a new document
-                                        var xaml = GetDocumentRtf(richTextBox);
+                                        var rtf = GetDocumentRtf(richTextBox);
                                         var document = new FlowDocument();
                                         var range = new TextRange(document.ContentStart, document.ContentEnd);
                                         try
                                         {
                                           // ASCII encoding turns non-ASCII characters into '?', so
                                           // RTF text must already escape them.
-                                          range.Load(new MemoryStream(Encoding.ASCII.GetBytes(xaml)), DataFormats.Rtf);
+                                          range.Load(new MemoryStream(Encoding.ASCII.GetBytes(rtf)), DataFormats.Rtf);
                                           // The document is swapped only after a successful load;
                                           // on a parse failure the previous content stays.
                                           richTextBox.Document = document;
